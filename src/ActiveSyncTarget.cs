@@ -179,6 +179,7 @@ namespace OSLoader
             // The device manager is created on a separate thread that is set to MTA. The
             // constructor waits at most 5 s and then continues even if setup is unfinished.
             var clsThread = new Thread(ConfigureRAPIConnection);
+            clsThread.SetApartmentState(ApartmentState.MTA);
             clsThread.Start();
             clsThread.Join(5000);
         }
@@ -187,8 +188,6 @@ namespace OSLoader
         {
             try
             {
-                Thread.CurrentThread.SetApartmentState(ApartmentState.MTA);
-
                 m_clsDeviceManager = new System.Devices.RemoteDeviceManager();
 
                 // Seeds the connection state once. After that, the notices below keep
@@ -275,9 +274,9 @@ namespace OSLoader
             return base.ColdBoot();
         }
 
-        bool ITarget.GetDateTime(ref DateTime dt)
+        bool ITarget.GetDateTime(out DateTime dt)
         {
-            return base.GetDateTime(ref dt);
+            return base.GetDateTime(out dt);
         }
 
         bool ITarget.SetDateTime(ValueType dt)
@@ -300,14 +299,14 @@ namespace OSLoader
             return base.Format(strComponent);
         }
 
-        bool ITarget.GetMemoryStatus(ref int iTotalPhys, ref int iAvailPhys, ref int iTotalPageFile)
+        bool ITarget.GetMemoryStatus(out int iTotalPhys, out int iAvailPhys, out int iTotalPageFile)
         {
-            return base.GetMemoryStatus(ref iTotalPhys, ref iAvailPhys, ref iTotalPageFile);
+            return base.GetMemoryStatus(out iTotalPhys, out iAvailPhys, out iTotalPageFile);
         }
 
-        bool ITarget.GetDiskUsage(string strDrv, ref ulong iDrvSize, ref ulong iUsedBytes)
+        bool ITarget.GetDiskUsage(string strDrv, out ulong iDrvSize, out ulong iUsedBytes)
         {
-            return base.GetDiskUsage(strDrv, ref iDrvSize, ref iUsedBytes);
+            return base.GetDiskUsage(strDrv, out iDrvSize, out iUsedBytes);
         }
 
         bool ITarget.ProgramImage(string strImageSpec)

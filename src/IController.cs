@@ -11,7 +11,7 @@ namespace OSLoader
         void RequestAbort();
         void ResetAbortRequest();
         void SetOverallProgress(int nPercent, object clsUserState);
-        void SetCommandProgress(int nPercent, object clsUserState);
+        void SetCommandProgress(int nPercent, object clsUserState = null);
         void SignalDone();
         void SetTitle(string strTitle);
         void UpdateUI();

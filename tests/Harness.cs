@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using OSLoader;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace OSLoader.Tests
+{
+    /// <summary>What a run showed: the window's title, the Abort button's text, the log and the dialogs</summary>
+    internal class Run
+    {
+        public string Title;
+        public string ButtonText;
+        public List<string> Log = new List<string>();
+        public List<string> Dialogs = new List<string>();
+
+        public bool Succeeded
+        {
+            get { return Log.Contains("All commands executed successfully."); }
+        }
+    }
+
+    /// <summary>
+    /// Runs a Commands.txt as Program does: FrmMain loads it from the program's folder and runs it
+    /// against ActiveSyncTarget, with the device stand-in's folder given by OSLOADER_DEVICE.
+    /// </summary>
+    internal static class Harness
+    {
+        static Harness()
+        {
+            // The test host is the entry program here: let OSLoader.exe in the test's folder be the program.
+            typeof(Program).GetProperty("ExecutablePath").SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OSLoader.exe"));
+        }
+
+        /// <summary>A new device folder, made unless bIsConnected is false</summary>
+        public static string NewDevice(bool bIsConnected = true)
+        {
+            string strDevice = Path.Combine(Path.GetTempPath(), "OSLoaderTest", Guid.NewGuid().ToString("N"));
+            if (bIsConnected)
+                Directory.CreateDirectory(strDevice);
+            Environment.SetEnvironmentVariable("OSLOADER_DEVICE", strDevice);
+            return strDevice;
+        }
+
+        /// <summary>
+        /// fncAnswer gives the button to click in each dialog (from its text), by default the first one;
+        /// fncTick runs on the UI thread every 100 ms with the window.
+        /// </summary>
+        public static Run RunScript(string strScript, Func<string, string> fncAnswer = null, Action<FrmMain> fncTick = null)
+        {
+            global::OSLoader.Log.Clear();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.ExecutablePath), "Commands.txt"), strScript);
+            var clsRun = new Run();
+            var clsThread = new Thread(() =>
+            {
+                var clsForm = new FrmMain();
+                var clsAbort = clsForm.Controls.Find("m_btnAbort", true).Single();
+                var clsTimer = new System.Windows.Forms.Timer { Interval = 100 };
+                clsTimer.Tick += (s, a) =>
+                {
+                    foreach (var clsDialog in Application.OpenForms.Cast<Form>().Where(f => f != clsForm).ToList())
+                    {
+                        var aclsButtons = AllControls(clsDialog).OfType<Button>().Where(b => b.Visible).ToList();
+                        string strText = string.Join(" ", AllControls(clsDialog).Where(c => !(c is Button)).Select(c => c.Text)) + clsDialog.Text;
+                        if (aclsButtons.Count == 0)
+                            continue;
+                        clsRun.Dialogs.Add(strText);
+                        string strAnswer = fncAnswer == null ? null : fncAnswer(strText);
+                        (aclsButtons.FirstOrDefault(b => b.Text.Replace("&", "") == strAnswer) ?? aclsButtons.First()).PerformClick();
+                    }
+                    if (fncTick != null)
+                        fncTick(clsForm);
+                    if (clsAbort.Text == "Exit")
+                    {
+                        clsTimer.Stop();
+                        clsRun.Title = clsForm.Text;
+                        clsRun.ButtonText = clsAbort.Text;
+                        clsForm.Close();
+                    }
+                };
+                clsTimer.Start();
+                Application.Run(clsForm);
+            });
+            clsThread.SetApartmentState(ApartmentState.STA);
+            clsThread.Start();
+            Assert.True(clsThread.Join(60000), "the run did not end");
+            clsRun.Log = global::OSLoader.Log.GetLogItems(global::OSLoader.Log.Level.eINFO).Select(i => i.Message).ToList();
+            return clsRun;
+        }
+
+        private static IEnumerable<Control> AllControls(Control clsParent)
+        {
+            return clsParent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+        }
+    }
+}
