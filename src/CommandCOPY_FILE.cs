@@ -19,8 +19,8 @@ namespace OSLoader
 
             bool bQuitOnMissingFile;
             // Any value other than SOURCE_MUST_EXIST, compared without case, lets a missing source
-            // count as success.
-            if (GetParam(2).Equals("SOURCE_MUST_EXIST", System.StringComparison.InvariantCultureIgnoreCase))
+            // count as success. The path parser has made it a full path, so its name is compared.
+            if (System.IO.Path.GetFileName(GetParam(2)).Equals("SOURCE_MUST_EXIST", System.StringComparison.InvariantCultureIgnoreCase))
             {
                 bQuitOnMissingFile = true;
             }

@@ -13,7 +13,7 @@ namespace OSLoader.Tests
             Assert.StartsWith("Loader - v1.00 build", clsRun.Title);
             Assert.Contains("Hello", clsRun.Log);
             Assert.DoesNotContain("not reached", clsRun.Log);
-            Assert.True(clsRun.Succeeded);
+            Assert.Contains("All commands executed successfully.", clsRun.Log);
             Assert.Equal("Exit", clsRun.ButtonText);
         }
     }

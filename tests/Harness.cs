@@ -19,10 +19,6 @@ namespace OSLoader.Tests
         public List<string> Log = new List<string>();
         public List<string> Dialogs = new List<string>();
 
-        public bool Succeeded
-        {
-            get { return Log.Contains("All commands executed successfully."); }
-        }
     }
 
     /// <summary>
@@ -56,8 +52,11 @@ namespace OSLoader.Tests
             global::OSLoader.Log.Clear();
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.ExecutablePath), "Commands.txt"), strScript);
             var clsRun = new Run();
+            Exception clsFault = null;
             var clsThread = new Thread(() =>
             {
+              try
+              {
                 var clsForm = new FrmMain();
                 var clsAbort = clsForm.Controls.Find("m_btnAbort", true).Single();
                 var clsTimer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -66,7 +65,8 @@ namespace OSLoader.Tests
                     foreach (var clsDialog in Application.OpenForms.Cast<Form>().Where(f => f != clsForm).ToList())
                     {
                         var aclsButtons = AllControls(clsDialog).OfType<Button>().Where(b => b.Visible).ToList();
-                        string strText = string.Join(" ", AllControls(clsDialog).Where(c => !(c is Button)).Select(c => c.Text)) + clsDialog.Text;
+                        string strText = string.Format("{0}: {1} [{2}]", clsDialog.Text, string.Join(" ", AllControls(clsDialog).Where(c => !(c is Button)).Select(c => c.Text)),
+                            string.Join("/", aclsButtons.Select(b => b.Text)));
                         if (aclsButtons.Count == 0)
                             continue;
                         clsRun.Dialogs.Add(strText);
@@ -85,10 +85,16 @@ namespace OSLoader.Tests
                 };
                 clsTimer.Start();
                 Application.Run(clsForm);
+              }
+              catch (Exception clsException)
+              {
+                  clsFault = clsException;
+              }
             });
             clsThread.SetApartmentState(ApartmentState.STA);
             clsThread.Start();
             Assert.True(clsThread.Join(60000), "the run did not end");
+            Assert.Null(clsFault);
             clsRun.Log = global::OSLoader.Log.GetLogItems(global::OSLoader.Log.Level.eINFO).Select(i => i.Message).ToList();
             return clsRun;
         }
