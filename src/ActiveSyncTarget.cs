@@ -356,7 +356,7 @@ namespace OSLoader
 
         public string GetStateFilePath()
         {
-            return Path.GetTempFileName();
+            return Path.Combine(System.Windows.Forms.Application.CommonAppDataPath, "NextStep.txt");
         }
 
         public string ExpandFullPath(string strPath)
@@ -400,7 +400,7 @@ namespace OSLoader
         public bool IsDeviceConnected { get; private set; }
         public string GetSourceRoot()
         {
-            return System.Windows.Forms.Application.CommonAppDataPath;
+            return System.Windows.Forms.Application.CommonAppDataPath + Path.DirectorySeparatorChar;
         }
 
         public string GetDestinationRoot()

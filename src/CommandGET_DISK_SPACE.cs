@@ -78,10 +78,11 @@ namespace OSLoader
             // The result fails only when the internal disk query fails. A missing card reports 0
             // free bytes and still succeeds.
             bool bRetVal = true;
-            // The first output of GetDiskUsage is not used. Only the free amount is reported.
+            // The second output of GetDiskUsage, the total, is not used. Only the free amount is
+            // reported.
             ulong uiGarbage, uiFree;
 
-	        if(Target.GetDiskUsage("\\Internal Disk", out uiGarbage, out uiFree))
+	        if(Target.GetDiskUsage("\\Internal Disk", out uiFree, out uiGarbage))
 		        fInternal = uiFree;
 	        else
 	        {
@@ -89,12 +90,12 @@ namespace OSLoader
 		        bRetVal = false;
 	        }
 
-	        if(Target.GetDiskUsage("\\Storage Card", out uiGarbage, out uiFree))
+	        if(Target.GetDiskUsage("\\Storage Card", out uiFree, out uiGarbage))
 		        fStorageCard = uiFree;
 	        else
 	        	fStorageCard = 0;
 
-	        if(Target.GetDiskUsage("\\SDCard", out uiGarbage, out uiFree))
+	        if(Target.GetDiskUsage("\\SDCard", out uiFree, out uiGarbage))
 		        fSDCard = uiFree;
 	        else
 		        fSDCard = 0;

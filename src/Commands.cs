@@ -216,10 +216,9 @@ namespace OSLoader
 							    if ( m_astrLastQueryOptions.Any(strOption => clsSkipIf.GetCondition().Equals(strOption, StringComparison.InvariantCultureIgnoreCase)) == false )
 								{
 									Log.Err("Option {0} not found in options list.", clsSkipIf.GetCondition() );
-									// This sets the return code after HasErrors has already been
-									// computed, so it triggers the error branch of the switch
-									// below but does not stop the loop by itself.
+									// The error stops the run at once, as every other error does.
 									r = new ExecRetCode(ExecRetCode.Code.eERROR);
+									HasErrors = true;
 								}
 							}
 						}

@@ -293,9 +293,9 @@ namespace OSLoader
             return string.Format("{0}", nEcd);
         }
         /// <summary>
-        /// A parameter starting with a digit is a byte count. Anything else is a '+'-separated list
-        /// of file patterns, such as "a.bin + b.bin", whose matching files are summed. Directories
-        /// are skipped.
+        /// A parameter starting with a digit is a byte count, or a size in KB, MB or GB. Anything
+        /// else is a '+'-separated list of file patterns, such as "a.bin + b.bin", whose matching
+        /// files are summed. Directories are skipped.
         /// </summary>
         public static bool ExtractSizeValue(string strCommandParam, out double fRequiredSpace)
         {
@@ -308,8 +308,11 @@ namespace OSLoader
                 // catch.
                 if (strCommandParam[0] >= '0' && strCommandParam[0] <= '9')
                 {
-                    // Parsed using the current culture.
-                    fRequiredSpace = Double.Parse(strCommandParam);
+                    // Parsed using the current culture; a KB, MB or GB suffix multiplies by 1024,
+                    // 1024^2 or 1024^3, so "200MB" gives 209715200.
+                    string[] astrUnits = { "KB", "MB", "GB" };
+                    int nUnit = Array.FindIndex(astrUnits, strUnit => strCommandParam.EndsWith(strUnit, StringComparison.OrdinalIgnoreCase));
+                    fRequiredSpace = Double.Parse(nUnit < 0 ? strCommandParam : strCommandParam.Substring(0, strCommandParam.Length - 2)) * Math.Pow(1024, nUnit + 1);
                     bResult = true;
                 }
                 else

@@ -260,10 +260,11 @@ namespace OSLoader.Tests
             Write(Pc("a.bin"), "12345");
             Write(Pc("b.bin"), "123");
             Write(Pc("c.txt"), "1");
-            var clsRun = Harness.RunScript(string.Format("CHECK_DISK_SPACE, 1000\r\nCHECK_DISK_SPACE, {0} + {1}\r\nCHECK_DISK_SPACE, 999999999999999999",
+            var clsRun = Harness.RunScript(string.Format("CHECK_DISK_SPACE, 1000\r\nCHECK_DISK_SPACE, 2MB\r\nCHECK_DISK_SPACE, {0} + {1}\r\nCHECK_DISK_SPACE, 999999999999999999",
                 Pc("*.bin"), Pc("c.txt")));
 
             Assert.Contains("There is enough space for: 1000", clsRun.Log);
+            Assert.Contains(clsRun.Log, l => l.EndsWith("Required:2097152"));
             Assert.Contains(clsRun.Log, l => l.StartsWith("Enough room on 'Internal Disk'.") && l.EndsWith("Required:9"));
             Assert.Contains(clsRun.Log, l => l.StartsWith("No room on 'Internal Disk'."));
         }
@@ -278,6 +279,18 @@ namespace OSLoader.Tests
 
             Assert.Contains("Storage card found. Please remove it and try again.", clsRun.Log);
             Assert.Contains("Error executing commands.", clsRun.Log);
+        }
+
+        [Fact]
+        public void GetDiskSpaceGivesTheFreeBytes()
+        {
+            var clsRun = Harness.RunScript("CHECK_DISK_SPACE, 1\r\nGET_DISK_SPACE, Internal Disk");
+
+            string strAvail = clsRun.Log.Single(l => l.StartsWith("Enough room on 'Internal Disk'."));
+            double fAvail = double.Parse(strAvail.Substring(strAvail.IndexOf("Avail:") + 6).Split(' ')[0]);
+            string strFree = clsRun.Log.Single(l => l.StartsWith("Internal Disk: "));
+            double fFree = double.Parse(strFree.Split(' ')[2]);
+            Assert.InRange(fFree, fAvail * 0.99, fAvail * 1.01);
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace OSLoader.Tests
         public void RunsCommandsTxtToTheEnd()
         {
             Harness.NewDevice(false);
-            var clsRun = Harness.RunScript("APP_TITLE, Loader\r\nLOG_MESSAGE, Hello ; a comment\r\nCOMPLETE\r\nLOG_MESSAGE, not reached\r\n");
+            var clsRun = Harness.RunScript("APP_TITLE, Loader\r\nNOP\r\nLOG_MESSAGE, Hello ; a comment\r\nCOMPLETE\r\nLOG_MESSAGE, not reached\r\n");
 
             Assert.StartsWith("Loader - v1.00 build", clsRun.Title);
             Assert.Contains("Hello", clsRun.Log);

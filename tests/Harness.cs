@@ -11,11 +11,13 @@ using Xunit;
 
 namespace OSLoader.Tests
 {
-    /// <summary>What a run showed: the window's title, the Abort button's text, the log and the dialogs</summary>
+    /// <summary>What a run showed: the window's title, the Abort button's text, the recovery panel, the log and the dialogs</summary>
     internal class Run
     {
         public string Title;
         public string ButtonText;
+        public bool IsRecoveryPanelVisible;
+        public List<string> Viewer;
         public List<string> Log = new List<string>();
         public List<string> Dialogs = new List<string>();
 
@@ -49,6 +51,10 @@ namespace OSLoader.Tests
         /// </summary>
         public static Run RunScript(string strScript, Func<string, string> fncAnswer = null, Action<FrmMain> fncTick = null)
         {
+            // As at a new start, the link's state now is the one seen last, with no change left to report.
+            ActiveSyncTarget.Instance().Poll();
+            ActiveSyncTarget.Instance().IsConnectDetected();
+            ActiveSyncTarget.Instance().IsDisconnectDetected();
             global::OSLoader.Log.Clear();
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.ExecutablePath), "Commands.txt"), strScript);
             var clsRun = new Run();
@@ -58,14 +64,14 @@ namespace OSLoader.Tests
               try
               {
                 var clsForm = new FrmMain();
-                var clsAbort = clsForm.Controls.Find("m_btnAbort", true).Single();
+                var clsAbort = Find<Button>(clsForm, "m_btnAbort");
                 var clsTimer = new System.Windows.Forms.Timer { Interval = 100 };
                 clsTimer.Tick += (s, a) =>
                 {
                     foreach (var clsDialog in Application.OpenForms.Cast<Form>().Where(f => f != clsForm).ToList())
                     {
                         var aclsButtons = AllControls(clsDialog).OfType<Button>().Where(b => b.Visible).ToList();
-                        string strText = string.Format("{0}: {1} [{2}]", clsDialog.Text, string.Join(" ", AllControls(clsDialog).Where(c => !(c is Button)).Select(c => c.Text)),
+                        string strText = string.Format("{0} {1}: {2} [{3}]", clsDialog.GetType().Name, clsDialog.Text, string.Join(" ", AllControls(clsDialog).Where(c => !(c is Button)).Select(c => c.Text)),
                             string.Join("/", aclsButtons.Select(b => b.Text)));
                         if (aclsButtons.Count == 0)
                             continue;
@@ -80,7 +86,9 @@ namespace OSLoader.Tests
                         clsTimer.Stop();
                         clsRun.Title = clsForm.Text;
                         clsRun.ButtonText = clsAbort.Text;
-                        clsForm.Close();
+                        clsRun.IsRecoveryPanelVisible = Find<Panel>(clsForm, "m_ctlFailureRecoveryInfoPanel").Visible;
+                        clsRun.Viewer = Find<ListBox>(clsForm, "m_ctlLogViewer").Items.Cast<string>().ToList();
+                        clsAbort.PerformClick();
                     }
                 };
                 clsTimer.Start();
@@ -97,6 +105,11 @@ namespace OSLoader.Tests
             Assert.Null(clsFault);
             clsRun.Log = global::OSLoader.Log.GetLogItems(global::OSLoader.Log.Level.eINFO).Select(i => i.Message).ToList();
             return clsRun;
+        }
+
+        public static T Find<T>(Form clsForm, string strName) where T : Control
+        {
+            return (T)clsForm.Controls.Find(strName, true).Single();
         }
 
         private static IEnumerable<Control> AllControls(Control clsParent)
