@@ -261,13 +261,9 @@ namespace DILibClr
         /// <summary>Starts writing a local image to the device's flash; the state is Writing until it ends</summary>
         public bool ProgramImage(string strImage)
         {
-            string strSource = Device.Resolve(strImage);
-            string strFlash = Device.Resolve(@"\" + FLASH_IMAGE);
-            if (strSource == null || strFlash == null)
+            string strSource, strFlash;
+            if (!BeginFlash(strImage, out strSource, out strFlash))
                 return false;
-            if (!File.Exists(strSource))
-                return Device.Fail(strImage, Device.ERROR_FILE_NOT_FOUND);
-            SetFlashState(FlashState.Writing);
             new Thread(() => WriteFlash(strImage, strSource, strFlash)) { IsBackground = true }.Start();
             return true;
         }
@@ -275,14 +271,21 @@ namespace DILibClr
         /// <summary>Writes an image that is already on the device to its flash, and returns when done</summary>
         public bool FlashProgram(string strImage)
         {
-            string strSource = Device.Resolve(strImage);
-            string strFlash = Device.Resolve(@"\" + FLASH_IMAGE);
+            string strSource, strFlash;
+            return BeginFlash(strImage, out strSource, out strFlash) && WriteFlash(strImage, strSource, strFlash);
+        }
+
+        /// <summary>Finds the image and the flash file; when both can be had, the state becomes Writing</summary>
+        private bool BeginFlash(string strImage, out string strSource, out string strFlash)
+        {
+            strSource = Device.Resolve(strImage);
+            strFlash = Device.Resolve(@"\" + FLASH_IMAGE);
             if (strSource == null || strFlash == null)
                 return false;
             if (!File.Exists(strSource))
                 return Device.Fail(strImage, Device.ERROR_FILE_NOT_FOUND);
             SetFlashState(FlashState.Writing);
-            return WriteFlash(strImage, strSource, strFlash);
+            return true;
         }
 
         private bool WriteFlash(string strImage, string strSource, string strFlash)
