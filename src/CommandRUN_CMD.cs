@@ -242,9 +242,10 @@ namespace OSLoader
             {
                 try
                 {
-                    // The wait returns true once Stop sets the event, ending the loop; otherwise
-                    // it polls every 100 ms.
-                    while (!m_evtStopRequested.WaitOne(100, true))
+                    // The stream is read before the first wait, so a process that has already
+                    // ended is read too; the wait returns true once Stop sets the event, ending
+                    // the loop; otherwise it polls every 100 ms.
+                    do
                     {
                         // if not at the end of the stream
                         if (!m_clsStream.EndOfStream)
@@ -260,6 +261,7 @@ namespace OSLoader
                             }
                         }
                     }
+                    while (!m_evtStopRequested.WaitOne(100, true));
                 }
                 catch (Exception excptVal)
                 {
@@ -481,10 +483,11 @@ namespace OSLoader
                                 }
                             }
 
-                            // Output is logged only after the readers are disposed at the end of
-                            // this block, but the process has exited by now so the streams have
-                            // reached their end.
+                            // Output is logged only after both readers are disposed, so their
+                            // threads have ended and the whole output is gathered.
                             action("Exit Code: {0}", new object[] { nExitCode });
+                            clsStdOut.Dispose();
+                            clsStdErr.Dispose();
 
                             // report stdout
                             if (!string.IsNullOrEmpty(clsStdOut.Output))

@@ -79,11 +79,14 @@ namespace OSLoader
 
                     // get block arg
                     string strBlockArg = string.Empty;
-                    // The argument starts after that single delimiter and runs to ']'; a missing
-                    // ']' takes everything to the end of the input.
-                    while (++i < strInputParam.Length && strInputParam[i] != ']')
+                    // An argument is read only when the ID ended at a space; it runs to ']', and a
+                    // missing ']' takes everything to the end of the input.
+                    if (i < strInputParam.Length && strInputParam[i] == ' ')
                     {
-                        strBlockArg += strInputParam[i];
+                        while (++i < strInputParam.Length && strInputParam[i] != ']')
+                        {
+                            strBlockArg += strInputParam[i];
+                        }
                     }
                     
                     // replace block with its value

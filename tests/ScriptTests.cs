@@ -63,11 +63,13 @@ namespace OSLoader.Tests
         [Fact]
         public void RunCmdLogsOutputAndIgnoresOrSavesExitCodes()
         {
-            var clsRun = Harness.RunScript("RUN_CMD, sh -c \"echo hi\"\r\n" +
+            var clsRun = Harness.RunScript("RUN_CMD, sh -c \"echo hi && echo oops 1>&2\"\r\n" +
                 "RUN_CMD, sh -c \"exit 3\", , IgnoreErrCode\r\n" +
                 "RUN_CMD, sh -c \"exit 4\", 10000, SaveErrCode\r\nSKIP_IF, 4, FOUR\r\nLOG_MESSAGE, not four\r\nLABEL, FOUR");
 
             Assert.Contains("Exit Code: 0", clsRun.Log);
+            Assert.Contains(clsRun.Log, m => m.Trim() == "hi");
+            Assert.Contains(clsRun.Log, m => m.Trim() == "oops");
             Assert.Contains("Exit Code: 3", clsRun.Log);
             Assert.DoesNotContain("not four", clsRun.Log);
             Assert.Contains(SUCCESS, clsRun.Log);
@@ -153,11 +155,11 @@ namespace OSLoader.Tests
         [Fact]
         public void ParameterBlocksExpandOnceTheDeviceIsConnected()
         {
-            Harness.NewDevice();
-            var clsRun = Harness.RunScript("LOG_MESSAGE, [DATE yyyyMMdd] [DIR SOURCE] [DIR TARGET] [DIR INSTALL]");
+            string strID = Path.GetFileName(Harness.NewDevice());
+            var clsRun = Harness.RunScript("LOG_MESSAGE, [ID] then [DATE yyyyMMdd] [DIR SOURCE] [DIR TARGET] [DIR INSTALL] [ID].txt");
 
-            Assert.Contains(string.Format("{0} {1} RAPI:\\ {2}\\", DateTime.Now.ToString("yyyyMMdd"), SourceRoot,
-                Path.GetDirectoryName(Program.ExecutablePath)), clsRun.Log);
+            Assert.Contains(string.Format("{3} then {0} {1} RAPI:\\ {2}\\ {3}.txt", DateTime.Now.ToString("yyyyMMdd"), SourceRoot,
+                Path.GetDirectoryName(Program.ExecutablePath), strID), clsRun.Log);
         }
 
         [Fact]
