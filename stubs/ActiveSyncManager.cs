@@ -308,11 +308,12 @@ namespace DILibClr
             }
         }
 
+        /// <summary>Handlers hear of the new state before it can be polled, so a caller waiting for the end has had the outcome</summary>
         private void SetFlashState(FlashState eState)
         {
-            m_eFlashState = eState;
             if (FlashStateChanged != null)
                 FlashStateChanged(eState);
+            m_eFlashState = eState;
         }
 
         #endregion

@@ -56,6 +56,7 @@ namespace OSLoader.Tests
             ActiveSyncTarget.Instance().IsConnectDetected();
             ActiveSyncTarget.Instance().IsDisconnectDetected();
             global::OSLoader.Log.Clear();
+            File.Delete(ActiveSyncTarget.Instance().GetStateFilePath());
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.ExecutablePath), "Commands.txt"), strScript);
             var clsRun = new Run();
             Exception clsFault = null;
@@ -66,6 +67,7 @@ namespace OSLoader.Tests
                 var clsForm = new FrmMain();
                 var clsAbort = Find<Button>(clsForm, "m_btnAbort");
                 var clsTimer = new System.Windows.Forms.Timer { Interval = 100 };
+                var clsAnswers = new Dictionary<Form, string>();
                 clsTimer.Tick += (s, a) =>
                 {
                     foreach (var clsDialog in Application.OpenForms.Cast<Form>().Where(f => f != clsForm).ToList())
@@ -75,13 +77,18 @@ namespace OSLoader.Tests
                             string.Join("/", aclsButtons.Select(b => b.Text)));
                         if (aclsButtons.Count == 0)
                             continue;
-                        clsRun.Dialogs.Add(strText);
-                        string strAnswer = fncAnswer == null ? null : fncAnswer(strText);
+                        // A dialog still open at the next tick is clicked again with the answer it had.
+                        string strAnswer;
+                        if (!clsAnswers.TryGetValue(clsDialog, out strAnswer))
+                        {
+                            clsRun.Dialogs.Add(strText);
+                            clsAnswers[clsDialog] = strAnswer = fncAnswer == null ? null : fncAnswer(strText);
+                        }
                         (aclsButtons.FirstOrDefault(b => b.Text.Replace("&", "") == strAnswer) ?? aclsButtons.First()).PerformClick();
                     }
                     if (fncTick != null)
                         fncTick(clsForm);
-                    if (clsAbort.Text == "Exit")
+                    if (clsAbort.Text == "Exit" && clsForm.Visible)
                     {
                         clsTimer.Stop();
                         clsRun.Title = clsForm.Text;

@@ -249,13 +249,15 @@ namespace OSLoader.Tests
             string strDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 clsVersion.CompanyName, clsVersion.ProductName, clsVersion.ProductVersion);
             string strLog = Path.Combine(strDataDir, "OSLoader.log");
+            string strNextStep = Path.Combine(strDataDir, "NextStep.txt");
+            if (File.Exists(strNextStep))
+                File.Delete(strNextStep);
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Commands.txt"), SCRIPT);
 
             // First start: killed during the WAIT, once the next step has been saved.
             using (var clsFirst = Process.Start(new ProcessStartInfo("mono", strExe) { UseShellExecute = false }))
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(strDataDir, "NextStep.txt")) &&
-                    File.ReadAllText(Path.Combine(strDataDir, "NextStep.txt")).Trim() == "1"));
+                Assert.True(WaitFor(() => File.Exists(strNextStep) && File.ReadAllText(strNextStep).Trim() == "1"));
                 clsFirst.Kill();
                 clsFirst.WaitForExit();
             }
@@ -272,7 +274,7 @@ namespace OSLoader.Tests
                         return clsReader.ReadToEnd();
                     }
                 };
-                bool bDone = WaitFor(() => fncNewLog().Contains(SUCCESS));
+                bool bDone = WaitFor(() => fncNewLog().Contains(SUCCESS) && !File.Exists(strNextStep));
                 clsSecond.Kill();
                 Assert.True(bDone);
                 Assert.Contains("Starting Command Execution at Command 2 of 3", fncNewLog());
