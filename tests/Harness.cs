@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -29,10 +30,16 @@ namespace OSLoader.Tests
     /// </summary>
     internal static class Harness
     {
+        /// <summary>Runs go one after another on one UI thread, as in the program, which has one</summary>
+        private static readonly BlockingCollection<Action> s_aclsUiWork = new BlockingCollection<Action>();
+
         static Harness()
         {
             // The test host is the entry program here: let OSLoader.exe in the test's folder be the program.
             typeof(Program).GetProperty("ExecutablePath").SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OSLoader.exe"));
+            var clsUiThread = new Thread(() => { foreach (var fncWork in s_aclsUiWork.GetConsumingEnumerable()) fncWork(); }) { IsBackground = true };
+            clsUiThread.SetApartmentState(ApartmentState.STA);
+            clsUiThread.Start();
         }
 
         /// <summary>A new device folder, made unless bIsConnected is false</summary>
@@ -60,7 +67,8 @@ namespace OSLoader.Tests
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.ExecutablePath), "Commands.txt"), strScript);
             var clsRun = new Run();
             Exception clsFault = null;
-            var clsThread = new Thread(() =>
+            var evtDone = new ManualResetEvent(false);
+            s_aclsUiWork.Add(() =>
             {
               try
               {
@@ -105,10 +113,9 @@ namespace OSLoader.Tests
               {
                   clsFault = clsException;
               }
+              evtDone.Set();
             });
-            clsThread.SetApartmentState(ApartmentState.STA);
-            clsThread.Start();
-            Assert.True(clsThread.Join(60000), "the run did not end");
+            Assert.True(evtDone.WaitOne(60000), "the run did not end");
             Assert.Null(clsFault);
             clsRun.Log = global::OSLoader.Log.GetLogItems(global::OSLoader.Log.Level.eINFO).Select(i => i.Message).ToList();
             return clsRun;
