@@ -140,9 +140,11 @@ namespace OSLoader
             if (bIsDisposing)
             {
                 StopPollThread();
-                // Throws NullReferenceException if ConfigureRAPIConnection failed or had not
-                // finished, since the manager would still be null.
-                m_clsDeviceManager.Dispose();
+                // The manager is null if ConfigureRAPIConnection failed or had not finished.
+                if (m_clsDeviceManager != null)
+                {
+                    m_clsDeviceManager.Dispose();
+                }
             }
 
             m_bIsDisposed = true;
@@ -372,11 +374,21 @@ namespace OSLoader
         public bool GetRegistryValue<T>(string strRegistryKey, string strRegistryValue, out T rclsValue)
         {
             // Uses the first connected device. If no device is connected, or the key is missing,
-            // this throws NullReferenceException rather than returning false.
+            // this returns false and default(T).
             var clsConnectedDevice = m_clsDeviceManager.Devices.FirstConnectedDevice;
+            rclsValue = default(T);
+            if (clsConnectedDevice == null)
+            {
+                return false;
+            }
 
             using (var mainKey = clsConnectedDevice.DeviceRegistryLocalMachine.OpenSubKey(strRegistryKey))
             {
+                if (mainKey == null)
+                {
+                    return false;
+                }
+
                 // A missing value yields default(T). A stored value of a different type throws
                 // InvalidCastException.
                 rclsValue = (T)mainKey.GetValue(strRegistryValue, default(T));

@@ -153,6 +153,7 @@ namespace OSLoader
                 if (bIsDisposing)
                 {
                     Stop();
+                    m_evtStopRequested.Close();
                 }
 
                 m_bIsDisposed = true;
@@ -424,7 +425,7 @@ namespace OSLoader
                                 {
                                     // report progress against the timeout
                                     nTimeSpentMilliSec = (int)(DateTime.Now - clsStart).TotalMilliseconds;
-                                    Controller.SetCommandProgress(nTimeSpentMilliSec * 100 / nTimeoutMilliSec);
+                                    Controller.SetCommandProgress(nTimeSpentMilliSec * 100 / Math.Max(nTimeoutMilliSec, 1));
                                 }
                                 while ((clsProcess.HasExited == false) && ((nTimeSpentMilliSec < nTimeoutMilliSec) && !Controller.IsAbortRequested()));
                             }
@@ -539,6 +540,12 @@ namespace OSLoader
             {
                 // use quote to find partition between exe and arg
                 nIndex = strCommandLine.IndexOf("\"", 1, StringComparison.Ordinal);
+                // a quote left open runs to the end of the line, leaving no args
+                if (nIndex < 0)
+                {
+                    strCommandLine += "\"";
+                    nIndex = strCommandLine.Length - 1;
+                }
 
                 // step back up the first quote and forward past 
                 // the second quote to get the path and the args

@@ -361,6 +361,7 @@ namespace OSLoader
 			StopExecThread();
 
 		    m_clsController.ResetAbortRequest();
+		    HasErrors = false;
 			m_clsExecThread = new Thread(this.Execute) {Name = "OSLoader.ExecThread"};
 
 		    m_clsExecThread.Start();

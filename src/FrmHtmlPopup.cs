@@ -23,9 +23,8 @@ namespace OSLoader
             try
             {
                 Text = m_strCaption;
-                // m_strMessage must not be null. A null message throws into the catch before any
-                // button is set up.
-                m_ctlLblMessage.Text = m_strMessage.Trim();
+                // The message is optional; a null message shows as none.
+                m_ctlLblMessage.Text = (m_strMessage ?? string.Empty).Trim();
                 // The message strip is hidden when the message is empty or only whitespace, so the
                 // web panel takes that space.
                 m_ctlPnlMessage.Visible = (!string.IsNullOrEmpty(m_ctlLblMessage.Text));

@@ -362,10 +362,12 @@ namespace OSLoader
             }
 
             // After a failed run, the log detail is raised so that informational lines appear in
-            // later refreshes.
+            // later refreshes; as on the toggle, the cache and list are rebuilt under the new level.
             if (this.m_clsCommands.HasErrors)
             {
                 this.VerbosityLevel = Log.Level.eINFO;
+                this.m_aclsLogCache.Clear();
+                this.m_ctlLogViewer.Items.Clear();
             }
 
             this.m_bIsProcessingDone = true;

@@ -319,16 +319,22 @@ namespace OSLoader
         private static void LogLine(Level eLevel, Exception exceptionValue, StackFrame clsStackFrame, string strMessage, object[] aclsArgs)
         {
             // Writing to the list and to the trace file under one lock keeps both in the same
-            // order; if the lock is not gained within one second the item is dropped.
+            // order; if the lock is not gained within one second the item is dropped. The lock is
+            // released even when the message is not valid format text.
             c_lockList.AcquireWriterLock(1000);
             if (c_lockList.IsWriterLockHeld)
             {
-                Item item = new Item(eLevel, exceptionValue, clsStackFrame, strMessage, aclsArgs);
+                try
+                {
+                    Item item = new Item(eLevel, exceptionValue, clsStackFrame, strMessage, aclsArgs);
 
-                c_aclsItems.Add(item);
-                Trace.WriteLine(item.ToString(), eLevel.ToString());
-
-                c_lockList.ReleaseWriterLock();
+                    c_aclsItems.Add(item);
+                    Trace.WriteLine(item.ToString(), eLevel.ToString());
+                }
+                finally
+                {
+                    c_lockList.ReleaseWriterLock();
+                }
             }
         }
 

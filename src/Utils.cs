@@ -177,13 +177,21 @@ namespace OSLoader
                         // Skips the header. The gzip stream has not read anything yet, so
                         // decompression starts at this position.
                         clsMemoryStream.Position = 4;
-                        clsGzipStream.Read(abyJpeg, 0, abyJpeg.Length);
+                        // One Read may return less than asked, so reading goes on until the image
+                        // is whole or the data ends.
+                        int nRead = 0, nCount;
+                        while (nRead < abyJpeg.Length && (nCount = clsGzipStream.Read(abyJpeg, nRead, abyJpeg.Length - nRead)) > 0)
+                        {
+                            nRead += nCount;
+                        }
                         clsGzipStream.Close();
                     }
                 }
                 using (MemoryStream clsMemoryStream = new MemoryStream(abyJpeg))
+                using (Bitmap clsStreamImg = new Bitmap(clsMemoryStream))
                 {
-                    clsImg = new Bitmap(clsMemoryStream);
+                    // A bitmap needs its stream for its whole life, so a copy is returned.
+                    clsImg = new Bitmap(clsStreamImg);
                 }
             }
             else

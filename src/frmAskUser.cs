@@ -204,7 +204,8 @@ namespace OSLoader
         }
 
         /// <summary>
-        /// Returns the trimmed label of the clicked button. Throws ArgumentException when zero or
+        /// Returns the trimmed label of the clicked button, or an empty string without showing the
+        /// dialog when every label is blank. Throws ArgumentException when zero or
         /// more than three labels are given. A null owner, title or label throws
         /// NullReferenceException.
         /// </summary>
@@ -229,6 +230,13 @@ namespace OSLoader
                     frm.Buttons[i].Visible = !string.IsNullOrEmpty(frm.Buttons[i].Text);
                 }
 
+                // With no label, no button could close the dialog, so it is not shown and the
+                // answer is empty.
+                if (frm.Buttons.TrueForAll(btn => string.IsNullOrEmpty(btn.Text)))
+                {
+                    return frm.Result;
+                }
+
                 // A single label is treated as an acknowledgement and shows the information icon.
                 // Two or three labels show the question icon.
                 frm.Icon = (astrBtnLabels.Length == 1
@@ -236,6 +244,7 @@ namespace OSLoader
                                 : SystemIcons.Question).ToBitmap();
 
                 frm.ShowDialog(clsOwner);
+                frm.Icon.Dispose();
                 return frm.Result;
             }
         }

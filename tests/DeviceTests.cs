@@ -159,6 +159,8 @@ namespace OSLoader.Tests
             Assert.Contains("All commands executed successfully.", clsRun.Log);
             Assert.Equal("String,Hello", File.ReadAllText(Pc("backup/Software_Test_Name.csv")).Trim());
             Assert.Contains("Name=String:Hello", File.ReadAllLines(Dev("Registry.ini")));
+            var clsMissing = Harness.RunScript("BACKUP_REG_VAL, Software\\Missing, Name, String, " + Pc("backup"));
+            Assert.Contains("Failed to read Software\\Missing\\Name", clsMissing.Log);
         }
 
         [Fact]

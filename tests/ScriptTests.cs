@@ -32,12 +32,15 @@ namespace OSLoader.Tests
 
             var clsNo = Harness.RunScript(SCRIPT, strDialog => "No");
             var clsYes = Harness.RunScript(SCRIPT, strDialog => "Yes");
+            var clsNoOptions = Harness.RunScript("ASK_USER, Continue?\r\nLOG_MESSAGE, answered");
 
             Assert.Contains(clsNo.Dialogs, d => d.Contains("Continue?") && d.EndsWith("[Yes/No]"));
             Assert.Contains("Last query result was: No", clsNo.Log);
             Assert.DoesNotContain("continued", clsNo.Log);
             Assert.Contains(SUCCESS, clsNo.Log);
             Assert.Contains("continued", clsYes.Log);
+            Assert.Contains("Invalid options: System.String[] from ", clsNoOptions.Log);
+            Assert.DoesNotContain("answered", clsNoOptions.Log);
         }
 
         [Fact]
@@ -88,9 +91,11 @@ namespace OSLoader.Tests
         public void RunCmdFailsOnTimeout()
         {
             var clsRun = Harness.RunScript("RUN_CMD, sleep 20, 300");
+            var clsZero = Harness.RunScript("RUN_CMD, sleep 20, 0");
 
             Assert.Contains("Process Timeout", clsRun.Log);
             Assert.Contains(FAILURE, clsRun.Log);
+            Assert.Contains("Process Timeout", clsZero.Log);
         }
 
         [Fact]
@@ -176,11 +181,16 @@ namespace OSLoader.Tests
         public void ScriptErrorEndsInTheErrorDialogWithMoreDetail()
         {
             var clsRun = Harness.RunScript("WAIT, soon\r\nLOG_MESSAGE, after");
+            var clsBraces = Harness.RunScript("LOG_MESSAGE, a {b} c\r\nLOG_MESSAGE, after");
 
             Assert.Contains(clsRun.Dialogs, d => d.Contains("ERROR IN COMMANDS!"));
             Assert.DoesNotContain("after", clsRun.Log);
             Assert.True(clsRun.IsRecoveryPanelVisible);
             Assert.Contains(clsRun.Viewer, l => l.EndsWith("...Error"));
+            Assert.Contains(clsRun.Viewer, l => l.EndsWith("0:: WAIT, soon"));
+            Assert.Single(clsRun.Viewer, l => l.EndsWith(FAILURE));
+            Assert.Contains("Exception executing command", clsBraces.Log);
+            Assert.Contains(clsBraces.Dialogs, d => d.Contains("ERROR IN COMMANDS!"));
             Assert.Equal("Exit", clsRun.ButtonText);
         }
 
