@@ -32,19 +32,19 @@ namespace OSLoader
 
             try
             {
-                ulong ui64InternalDiskAvailableBytes;
-                ulong ui64InternalDiskTotalBytes;
                 ulong ui64StorageCardAvailableBytes;
                 ulong ui64StorageCardTotalBytes;
+                ulong ui64SDCardAvailableBytes;
+                ulong ui64SDCardTotalBytes;
 
                 // get usage of both card locations
-                if ((Target.GetDiskUsage("\\SD Card",    out ui64StorageCardAvailableBytes, out ui64StorageCardTotalBytes) == true) &&
-                    (Target.GetDiskUsage("\\Storage Card", out ui64InternalDiskAvailableBytes, out ui64InternalDiskTotalBytes)== true))
+                if ((Target.GetDiskUsage("\\SD Card",    out ui64SDCardAvailableBytes, out ui64SDCardTotalBytes) == true) &&
+                    (Target.GetDiskUsage("\\Storage Card", out ui64StorageCardAvailableBytes, out ui64StorageCardTotalBytes)== true))
                 {
                     // No card counts as both locations reporting zero total bytes; non-zero at
                     // either one means a card is in.
-                    if ((ui64InternalDiskTotalBytes == 0) &&
-                        (ui64StorageCardTotalBytes == 0))
+                    if ((ui64StorageCardTotalBytes == 0) &&
+                        (ui64SDCardTotalBytes == 0))
                     {
                         Log.Inf("No storage card found.");
                         eRetCode.SetCode(ExecRetCode.Code.eSUCCESS);
