@@ -301,14 +301,14 @@ namespace OSLoader
             return base.Format(strComponent);
         }
 
-        bool ITarget.GetMemoryStatus(out int iTotalPhys, out int iAvailPhys, out int iTotalPageFile)
+        bool ITarget.GetMemoryStatus(out int nLoad, out int nTotal, out int nAvail)
         {
-            return base.GetMemoryStatus(out iTotalPhys, out iAvailPhys, out iTotalPageFile);
+            return base.GetMemoryStatus(out nLoad, out nTotal, out nAvail);
         }
 
-        bool ITarget.GetDiskUsage(string strDrv, out ulong iDrvSize, out ulong iUsedBytes)
+        bool ITarget.GetDiskUsage(string strDrv, out ulong nFree, out ulong nTotal)
         {
-            return base.GetDiskUsage(strDrv, out iDrvSize, out iUsedBytes);
+            return base.GetDiskUsage(strDrv, out nFree, out nTotal);
         }
 
         bool ITarget.ProgramImage(string strImageSpec)
