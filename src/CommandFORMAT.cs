@@ -131,25 +131,25 @@ namespace OSLoader
             }
 
             UInt32 ui32Flags;
-            bool fDummy;
+            bool fFlagsValid;
             try
             {
                 // The flags must be a plain unsigned decimal; a negative number, text or a value
                 // above UInt32.MaxValue throws and is treated as invalid.
                 ui32Flags = UInt32.Parse(GetParam(2));
-                fDummy    = true;
+                fFlagsValid = true;
             }
             catch(Exception)
             {
                 ui32Flags = 0;
-                fDummy    = false;
+                fFlagsValid = false;
             }
             
             // All three parameters must be valid before the device is asked for anything; a single
             // bad one logs the raw parameters and returns eERROR.
             if ((fFlashPartValid == true) &&
                 (fStartBlockModeValid != false) &&
-                (fDummy != false))
+                (fFlagsValid != false))
             {
                 if (ActiveSyncTarget.Instance().RequestFlashFormat(eFlashPartType,eStartBlkMode,ui32Flags) == true)
                 {
