@@ -151,13 +151,6 @@ namespace OSLoader
 
             base.Dispose(bIsDisposing);
         }
-        /// <summary>
-        /// These private fields share names with the base events, so the base events must be
-        /// accessed through base.
-        /// </summary>
-        private ActiveSyncManager.ProgressHandler FlashProgress;
-        private ActiveSyncManager.FlashStateChangedHandler FlashStateChanged;
-
         private void HookBaseEvents()
         {
             // Relays base flash events to the ITarget events. The null checks cover the case where
