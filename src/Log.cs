@@ -90,7 +90,6 @@ namespace OSLoader
                 this.Level = eLevel;
                 TimeStamp = DateTime.Now;
                 StackFrame = clsStackFrame;
-                Message = strMessage;
                 Exception = exceptionValue;
                 // Null arguments are replaced with an empty array so string.Format does not throw;
                 // braces in a message with no arguments still have to be valid format text.
