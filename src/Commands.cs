@@ -335,9 +335,9 @@ namespace OSLoader
 			    string strFilePath = this.m_clsTarget.GetStateFilePath();
 				if ( File.Exists(strFilePath) )
 				{
-					using ( var sw = new StreamReader(strFilePath) )
+					using ( var sr = new StreamReader(strFilePath) )
 					{
-					    var strLine = sw.ReadLine();
+					    var strLine = sr.ReadLine();
 						// A missing, empty or unparsable state file resumes from command 0.
 						nRetVal = int.Parse(strLine ?? "0");
 					}
