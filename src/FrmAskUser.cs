@@ -197,7 +197,7 @@ namespace OSLoader
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        private Image Icon
+        private Image MessageIcon
         {
             get { return m_ctlMessageBoxIcon.Image; }
             set { m_ctlMessageBoxIcon.Image = value; }
@@ -239,12 +239,12 @@ namespace OSLoader
 
                 // A single label is treated as an acknowledgement and shows the information icon.
                 // Two or three labels show the question icon.
-                frm.Icon = (astrBtnLabels.Length == 1
+                frm.MessageIcon = (astrBtnLabels.Length == 1
                                 ? SystemIcons.Information
                                 : SystemIcons.Question).ToBitmap();
 
                 frm.ShowDialog(clsOwner);
-                frm.Icon.Dispose();
+                frm.MessageIcon.Dispose();
                 return frm.Result;
             }
         }
